@@ -18,6 +18,7 @@ namespace KNmCalacBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmCalacWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmCalacWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmCalacWCF/AS_GetParams", ReplyAction="http://kactus/IKNmCalacWCF/AS_GetParamsResponse")]
