@@ -135,7 +135,7 @@ namespace KNmCalacBD.Tests
             Assert.InRange(kactus.BuscarFechaServidor(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
             kactus.ActualizarSalidas("KNMCALAC");
             kactus.BuscarPathProgramaArreglo(new object[] { "KNMCALAC" }, "/A", "U", "luis", out dataOut);
-            Assert.EndsWith("KNMCALAC.exe /A", (string)Assert.Single((object[])dataOut));
+            Assert.EndsWith("Programas/KNMCALAC /A", (string)Assert.Single((object[])dataOut));
             Assert.Equal(3, kactus.GenerarRMT(new object[] { "2026", "12", "01" }));
             string error;
             Assert.Equal(0, kactus.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));

@@ -52,14 +52,11 @@ namespace KactusServer
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             ValidarSesion();
-            lock (filas)
+            if (!filas.ContainsKey(ProviderName))
             {
-                if (!filas.ContainsKey(ProviderName))
-                {
-                    filas[ProviderName] = new List<object[]>();
-                }
-                filas[ProviderName].AddRange(((object[])Delta).Cast<object[]>());
+                filas[ProviderName] = new List<object[]>();
             }
+            filas[ProviderName].AddRange(((object[])Delta).Cast<object[]>());
             ErrorCount = 0;
             return null;
         }
@@ -115,7 +112,7 @@ namespace KactusServer
         {
             ValidarSesion();
             string carpeta = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Programas");
-            pDataOUT = pArrPrograma.Select(programa => (object)(System.IO.Path.Combine(carpeta, programa + ".exe") + " " + pStParams)).ToArray();
+            pDataOUT = pArrPrograma.Select(programa => (object)(System.IO.Path.Combine(carpeta, (string)programa) + " " + pStParams)).ToArray();
         }
         public int GenerarRMT(object[] pDataIN)
         {
