@@ -30,6 +30,11 @@ namespace KNmCalacBD.Tests
             proceso.Kill();
             proceso.WaitForExit();
         }
+        public void Pausar(int milisegundos)
+        {
+            System.Diagnostics.Process.Start("kill", "-STOP " + proceso.Id).WaitForExit();
+            System.Threading.Tasks.Task.Delay(milisegundos).ContinueWith(t => System.Diagnostics.Process.Start("kill", "-CONT " + proceso.Id).WaitForExit());
+        }
         public void Reiniciar()
         {
             Detener();
@@ -64,6 +69,13 @@ namespace KNmCalacBD.Tests
             int errores;
             Assert.Equal(System.DBNull.Value, kactus.AS_ApplyUpdates(proveedor, filas, 0, out errores, ref ownerData));
             Assert.Equal(0, errores);
+        }
+        // la siguiente llamada vence su plazo mientras el servidor esta detenido
+        private void AgotarTiempo(KNmCalac kactus)
+        {
+            object com = typeof(KNmCalac).GetField("com", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(kactus);
+            ((System.ServiceModel.IContextChannel)com).OperationTimeout = TimeSpan.FromMilliseconds(200);
+            servidor.Pausar(1000);
         }
 
         [Fact]
@@ -106,6 +118,11 @@ namespace KNmCalacBD.Tests
             parametros = new object[] { "RETIRADO" };
             kactus.AS_Execute("Escribir", "UPDATE EMPLEADOS SET ESTADO = :ESTADO", ref parametros, ref ownerData);
             Assert.Equal(new object[] { "RETIRADO" }, kactus.AS_GetParams("Escribir", ref ownerData));
+            // vencido el plazo, el servidor aplica el delta al reanudarse: no se envia de nuevo
+            AgotarTiempo(kactus);
+            int errores;
+            Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => kactus.AS_ApplyUpdates("Escribir", new object[] { new object[] { 8, "Luis" } }, 0, out errores, ref ownerData)).Message);
+            Assert.Equal(2, ((object[])kactus.AS_GetRecords("Escribir", -1, out registros, 0, "", ref parametros, ref ownerData)).Length);
         }
 
         [Fact]
@@ -140,6 +157,8 @@ namespace KNmCalacBD.Tests
             string error;
             Assert.Equal(0, kactus.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal(new object[] { "SELECT 1", "luis" }, dataOut);
+            AgotarTiempo(kactus);
+            Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => kactus.EjecutarSQL(new object[] { "DELETE FROM EMPLEADOS" }, out dataOut, out error)).Message);
         }
 
         [Fact]

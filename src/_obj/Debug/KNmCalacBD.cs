@@ -69,19 +69,10 @@ namespace KNmCalacBD
                     return varApp;
                 }
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException e)
             {
                 InicializaServer();
-                object varApp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (varApp == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return varApp;
-                }
-
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -487,14 +478,10 @@ namespace KNmCalacBD
 					pDataOUT = DataOut;
 					return retorno;
 				}
-				catch (System.TimeoutException )
+				catch (System.TimeoutException e)
 				{
                     InicializaServer();
-					object[] confgen = (object[]) pDataIN;
-					object[] DataOut;
-					int retorno = com.EjecutarSQL(confgen, out DataOut, out pStError);
-					pDataOUT = DataOut;
-					return retorno;
+					throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
 				}
 				catch (Exception e)
 				{
