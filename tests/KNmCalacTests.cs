@@ -187,6 +187,9 @@ namespace KNmCalacBD.Tests
                 Assert.Equal(1, kactus.ProgramLogin(new object[] { "eva", "" }, out dataOut, out error));
                 propio.Reiniciar();
                 Assert.Equal("Usuario o clave no validos", Assert.Throws<COMException>(() => kactus.AS_GetProviderNames()).Message);
+                // sin servidor el nuevo ingreso falla con el texto de la conexion
+                propio.Detener();
+                Assert.Contains(propio.Direccion, Assert.Throws<COMException>(() => kactus.AS_GetProviderNames()).Message);
             }
         }
 
