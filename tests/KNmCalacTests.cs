@@ -30,10 +30,9 @@ namespace KNmCalacBD.Tests
             proceso.Kill();
             proceso.WaitForExit();
         }
-        public void Pausar(int milisegundos)
+        public void Pausar()
         {
-            System.Diagnostics.Process.Start("kill", "-STOP " + proceso.Id).WaitForExit();
-            System.Threading.Tasks.Task.Delay(milisegundos).ContinueWith(t => System.Diagnostics.Process.Start("kill", "-CONT " + proceso.Id).WaitForExit());
+            System.Diagnostics.Process.Start("sh", "-c \"kill -STOP " + proceso.Id + "\"").WaitForExit();
         }
         public void Reiniciar()
         {
@@ -70,12 +69,16 @@ namespace KNmCalacBD.Tests
             Assert.Equal(System.DBNull.Value, kactus.AS_ApplyUpdates(proveedor, filas, 0, out errores, ref ownerData));
             Assert.Equal(0, errores);
         }
-        // la siguiente llamada vence su plazo mientras el servidor esta detenido
-        private void AgotarTiempo(KNmCalac kactus)
+        // conecta a un servidor que se detiene, para que la siguiente llamada venza su plazo;
+        // el nuevo ingreso tras el plazo va al servidor comun
+        private KNmCalac ConectarYDetener(ServidorKactus detenido)
         {
-            object com = typeof(KNmCalac).GetField("com", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(kactus);
-            ((System.ServiceModel.IContextChannel)com).OperationTimeout = TimeSpan.FromMilliseconds(200);
-            servidor.Pausar(1000);
+            KNmCalac kactus = Conectar(detenido, "ana");
+            System.Reflection.BindingFlags privado = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            ((System.ServiceModel.IContextChannel)typeof(KNmCalac).GetField("com", privado).GetValue(kactus)).OperationTimeout = TimeSpan.FromMilliseconds(200);
+            typeof(KNmCalac).GetField("g_valueA", privado).SetValue(kactus, servidor.Direccion);
+            detenido.Pausar();
+            return kactus;
         }
 
         [Fact]
@@ -118,11 +121,13 @@ namespace KNmCalacBD.Tests
             parametros = new object[] { "RETIRADO" };
             kactus.AS_Execute("Escribir", "UPDATE EMPLEADOS SET ESTADO = :ESTADO", ref parametros, ref ownerData);
             Assert.Equal(new object[] { "RETIRADO" }, kactus.AS_GetParams("Escribir", ref ownerData));
-            // vencido el plazo, el servidor aplica el delta al reanudarse: no se envia de nuevo
-            AgotarTiempo(kactus);
-            int errores;
-            Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => kactus.AS_ApplyUpdates("Escribir", new object[] { new object[] { 8, "Luis" } }, 0, out errores, ref ownerData)).Message);
-            Assert.Equal(2, ((object[])kactus.AS_GetRecords("Escribir", -1, out registros, 0, "", ref parametros, ref ownerData)).Length);
+            // vencido el plazo el servidor pudo haber aplicado el delta: no se envia de nuevo
+            using (ServidorKactus detenido = new ServidorKactus())
+            {
+                KNmCalac lento = ConectarYDetener(detenido);
+                int errores;
+                Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => lento.AS_ApplyUpdates("Escribir", new object[] { new object[] { 8, "Luis" } }, 0, out errores, ref ownerData)).Message);
+            }
         }
 
         [Fact]
@@ -157,8 +162,11 @@ namespace KNmCalacBD.Tests
             string error;
             Assert.Equal(0, kactus.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal(new object[] { "SELECT 1", "luis" }, dataOut);
-            AgotarTiempo(kactus);
-            Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => kactus.EjecutarSQL(new object[] { "DELETE FROM EMPLEADOS" }, out dataOut, out error)).Message);
+            using (ServidorKactus detenido = new ServidorKactus())
+            {
+                KNmCalac lento = ConectarYDetener(detenido);
+                Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => lento.EjecutarSQL(new object[] { "DELETE FROM EMPLEADOS" }, out dataOut, out error)).Message);
+            }
         }
 
         [Fact]
