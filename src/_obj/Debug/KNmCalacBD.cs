@@ -269,9 +269,8 @@ namespace KNmCalacBD
             try
             {
                 g_data_in = p_data_in;
-                object[] confgen = (object[])p_data_in;
                 object[] DataOut;
-                int retorno = com.ProgramLogin(confgen, out DataOut, out p_txtError);
+                int retorno = com.ProgramLogin((object[])p_data_in, out DataOut, out p_txtError);
                 p_data_out = DataOut;
                 return retorno;
             }
@@ -382,9 +381,8 @@ namespace KNmCalacBD
         {
             try
             {
-                object[] confgen = (object[])pArrPrograma;
                 object[] DataOut;
-                com.BuscarPathProgramaArreglo(confgen, pStParams, pStTipUsua, pStCodUsua, out DataOut);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out DataOut);
                 pDataOUT = DataOut;
             }
             catch (System.ServiceModel.FaultException e)
@@ -408,9 +406,7 @@ namespace KNmCalacBD
         {
             try
             {
-                object[] confgen = (object[])pDataIN;
-                int retorno = com.GenerarRMT(confgen);
-                return retorno;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -434,8 +430,7 @@ namespace KNmCalacBD
 			{
 				try
 				{
-				object[] confgen = (object[]) pDataIN;
-					com.AsignaEmpresa(confgen);
+					com.AsignaEmpresa((object[]) pDataIN);
 				}
 				catch (System.ServiceModel.FaultException e)
 				{
@@ -459,9 +454,8 @@ namespace KNmCalacBD
 			{
 				try
 				{
-					object[] confgen = (object[]) pDataIN;
 					object[] DataOut;
-					int retorno = com.EjecutarSQL(confgen, out DataOut, out pStError);
+					int retorno = com.EjecutarSQL((object[]) pDataIN, out DataOut, out pStError);
 					pDataOUT = DataOut;
 					return retorno;
 				}
@@ -472,9 +466,8 @@ namespace KNmCalacBD
 				catch (System.ServiceModel.CommunicationException)
 				{
                     InicializaServer();
-					object[] confgen = (object[]) pDataIN;
 					object[] DataOut;
-					int retorno = com.EjecutarSQL(confgen, out DataOut, out pStError);
+					int retorno = com.EjecutarSQL((object[]) pDataIN, out DataOut, out pStError);
 					pDataOUT = DataOut;
 					return retorno;
 				}
