@@ -90,7 +90,7 @@ namespace KNmCalacBD
                 Params = "";
             }
             object[] confgen;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 confgen = (object[])Params;
             }
