@@ -76,7 +76,7 @@ namespace KNmCalacBD.Tests
             KNmCalac kactus = Conectar(detenido, "ana");
             System.Reflection.BindingFlags privado = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
             ((System.ServiceModel.IContextChannel)typeof(KNmCalac).GetField("com", privado).GetValue(kactus)).OperationTimeout = TimeSpan.FromMilliseconds(200);
-            typeof(KNmCalac).GetField("g_valueA", privado).SetValue(kactus, servidor.Direccion);
+            typeof(KNmCalac).GetField("g_servidor", privado).SetValue(kactus, servidor.Direccion);
             detenido.Pausar();
             return kactus;
         }
